@@ -1,0 +1,80 @@
+using System;
+
+using FwUpdateAPI;
+
+namespace FwUpdaterCore
+{
+    public class FwVersion
+    {
+        public static string GetNvmAndPDVersion(FwUpdateAPI.SdkTbtBase controller)
+        {
+            string version = "";
+            try
+            {
+                // The NVM version is printed as hex, so a value of 0x33 gives "33", joined with a
+                // dot to the PD version.
+                version = controller.GetCurrentNvmVersion().ToString("X");
+                version += "." + GetDpVersion(controller);
+            }
+            catch(Exception ex)
+            {
+                throw ex;
+            }
+            return version;
+        }
+
+        public static string GetDpVersion(FwUpdateAPI.SdkTbtBase controller)
+        {
+            UInt32 offset = 0x0;
+            int sizeFarb = 3;
+            int pd_offset_farb = 0xC3;
+            UInt32 pd_entry_count_address = 0xC6;
+            int pd_entry_count_length = 0x1;
+            UInt32 entries_count = controller.ReadFirmware(offset + pd_entry_count_address, (uint)pd_entry_count_length)[0];
+            // Each region block entry takes 8 bytes, so a count of 4 means 32 bytes are read.
+            int sizeRegionBlocks_realSize = (int)entries_count * 2 * 4; /* each DWORD is 2 words long*/
+
+            Byte[] farb1 = controller.ReadFirmware(offset + (uint)pd_offset_farb, (uint)sizeFarb);
+
+            // A 24-bit little-endian pointer; bytes 00 10 02 give 0x021000.
+            UInt32 regions_blocks_offset = (UInt32)(farb1[2] << 16 | farb1[1] << 8 | farb1[0]);
+
+            Byte[] fwUPable = controller.ReadFirmware(regions_blocks_offset, (uint)sizeRegionBlocks_realSize);
+
+            // Find policy key #5 offset
+            UInt32 offsetToPartitionPolicy = 0;
+            // Stops 3 bytes short so the four-byte pattern check never reads past the buffer; if
+            // there are several matches, the last one wins.
+            for (UInt32 i = 0; i < sizeRegionBlocks_realSize - 3; ++i)
+            {
+                if (fwUPable[i] == 0x49 && fwUPable[i + 1] == 0x05 && fwUPable[i + 2] == 0xA0 && fwUPable[i + 3] == 0x00)
+                {
+                    // The version word sits 2 bytes before the pattern, so a match at i = 1 would
+                    // wrap around UInt32.
+                    offsetToPartitionPolicy = i - 2;       // these is the offset to Partition active and MajorMinor fields
+                }
+            }
+
+            // 0 means "not found", so a version word at offset 0 is treated the same as a missing
+            // one.
+            if (offsetToPartitionPolicy == 0)
+                return "";
+
+            return ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));
+        }
+
+        public static string ParseFWVersion(UInt32 value32)
+        {
+            UInt32 micro = value32 % 10;
+
+            value32 = value32 / 10;
+            UInt32 minor = value32 % 10;
+            value32 = value32 / 10;
+            UInt32 major = value32 % 10;
+            value32 = value32 / 10;
+            UInt32 majorMajor = value32 % 10;
+
+            return majorMajor.ToString() + "." + major.ToString() + "." + minor.ToString() + "." + micro.ToString();
+        }
+    }
+}
