@@ -44,8 +44,8 @@ namespace ThunderboltDeviceUpdaterCmd
 
         /// <summary>
         /// Accepts 1 to 3 arguments; the first picks the mode. Display modes allow no extra
-        /// arguments. Update accepts an optional "-r"/"--reboot" second and a file name only third,
-        /// after it. So "-u file" is rejected.
+        /// arguments. Update accepts "-r"/"--reboot" or a file name second, and a file name third
+        /// only after "-r"/"--reboot".
         /// </summary>
         public bool GetComand(string[] args)
         {
@@ -102,7 +102,7 @@ namespace ThunderboltDeviceUpdaterCmd
                         }
                         else
                         {
-                            isSuccessful = false;
+                            m_filename = args[1];
                         }
                     }
 

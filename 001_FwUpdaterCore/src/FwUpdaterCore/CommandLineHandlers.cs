@@ -14,6 +14,25 @@ namespace FwUpdaterCore
 
         public void UpdaterFw()
         {
+            foreach (var controller in FwUpdateCoreAPI.GetHostControllers())
+            {
+                var fwFile = FwFile.FindFor(controller);
+                if (fwFile == null)
+                {
+                    Console.WriteLine(controller.Description + " - No firmware image in ./bin fits model id " + controller.ModelID);
+                    continue;
+                }
+
+                try
+                {
+                    controller.UpdateFirmware(fwFile.FilePath);
+                    Console.WriteLine(controller.Description + " - Updated with " + fwFile.FilePath);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(controller.Description + " - Update with " + fwFile.FilePath + " failed: " + e.Message);
+                }
+            }
         }
         
         public void PrintControllers()
@@ -49,18 +68,28 @@ namespace FwUpdaterCore
             {
                 foreach (var controller in FwUpdateCoreAPI.GetHostControllers())
                 {
+                    Console.WriteLine("Thunderbolt Host Controller - Model ID: " + controller.ModelID);
                 }
             }
             else if (this.m_commandLineType == CommandLineType.Device)
             {
                 foreach (var controller in FwUpdateCoreAPI.GetDeviceControllers())
                 {
+                    Console.WriteLine("Thunderbolt Device Controller - Model ID: " + controller.ModelID);
                 }
             }
         }
 
         public void PrintHelp()
         {
+            foreach (var option in new CommandLineOptions().Options)
+            {
+                Console.WriteLine(option.shortCommand + ", " + option.longCommand + "\t" + option.description);
+                foreach (var parameter in option.parameters)
+                {
+                    Console.WriteLine("\t" + parameter.Param + (parameter.IsArgRequired ? " <argument>" : ""));
+                }
+            }
         }
 
     }

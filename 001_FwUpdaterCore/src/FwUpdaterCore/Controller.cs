@@ -126,7 +126,7 @@ namespace FwUpdaterCore
 
                 if (offsetToPartitionPolicy != 0)
                 {
-                    return Utilities.ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));
+                    return FwVersion.ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));
                 }
 
                 return "";

@@ -18,13 +18,12 @@ namespace FwUpdaterCore
         }
 
         /// <summary>
-        /// Returns model ids of host controllers, not device controllers, unlike
-        /// GetControllersDescriptions above.
+        /// Returns model ids of device controllers, like GetControllersDescriptions above.
         /// </summary>
         static public List<string> GetControllersModelIds()
         {
             var modelIds = new List<string>();
-            foreach (var thunderboltControllers in HostControllers.Instance.Controllers)
+            foreach (var thunderboltControllers in DeviceControllers.Instance.Controllers)
             {
                 modelIds.Add(thunderboltControllers.ModelID);
             }
