@@ -11,7 +11,6 @@ namespace FwUpdateAPI
 {
     public enum TbtStatus
     {
-        SUCCESS = 0,
         ERROR_SDK_32B_AC_FOUND,
         ERROR_IMAGE_FOR_OTHER_CONTROLLER,
         ERROR_READ_OUT_OF_RANGE
