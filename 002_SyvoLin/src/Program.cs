@@ -45,6 +45,7 @@ namespace SyvoLin
 		    }
 		    catch
 		    {
+			return ERROR_APP_FAILURE;
 		    }
 	        }
 	    
@@ -52,22 +53,21 @@ namespace SyvoLin
             	{
                     foreach (string arg in args)
                     {
-                    	// Prefix match, so "-log" also counts. "-l:path" keeps only the text
-                    	// between the first and second colon, so a path holding a drive letter
-                    	// such as C:\x is cut down to "C".
+                    	// Prefix match, so "-log" also counts. "-l:path" keeps all the text
+                    	// after the first colon, so a path such as C:\x keeps its drive letter.
                     	if (arg.StartsWith("-l", StringComparison.InvariantCultureIgnoreCase) ||
                         	arg.StartsWith("/l", StringComparison.InvariantCultureIgnoreCase))
                     	{
 				if (arg.IndexOf(':') > -1)
 				{
-                            		altLogPath = arg.Split(new char[] { ':' })[1];
+                            		altLogPath = arg.Substring(arg.IndexOf(':') + 1);
 				}
                             	// Logging only happens when -l is given, and it is always at
                             	// Verbose.
                             	Log.Open(logPath, LogLevel.Verbose);
                     	}
                     	else if (arg.Equals("-a", StringComparison.InvariantCultureIgnoreCase) ||
-                        	arg.Equals("/r", StringComparison.InvariantCultureIgnoreCase))
+                        	arg.Equals("/a", StringComparison.InvariantCultureIgnoreCase))
                      	{
                         	autoAdvance = true;
                     	}
@@ -114,9 +114,8 @@ namespace SyvoLin
 				{      	
                     			try
 					{
-                      		      		// File.Copy does not overwrite, so an existing file at the
-                      		      		// alternate path makes the copy fail and sets app failure.
-                      		      		File.Copy(logPath, altLogPath);
+                      		      		// An existing file at the alternate path is overwritten.
+                      		      		File.Copy(logPath, altLogPath, true);
                       		      		Log.Write("Alternate log file \"{0}\" was copied successfully.",
                       			                	"Program.Main", LogLevel.Informative, altLogPath);
 					}
@@ -171,9 +170,6 @@ namespace SyvoLin
                             				Log.WriteException(exc, "Program.Main[install fw]");
                         			}
                     			}
-                    			// The break stops the scan at the first failing tool, so
-                    			// device-not-ready for tools listed after it is never added to the
-                    			// code.
                     			foreach (ITool tool in tools)
                     			{
                         			if (tool.Status == FirmwareStatus.OutOfDate ||
@@ -181,7 +177,6 @@ namespace SyvoLin
                             				tool.Status == FirmwareStatus.ToolFailed)
                         			{
                             				exitCode |= ERROR_UPDATE_FAILURE;
-                            				break;
                         			}
                         			else if (tool.Status == FirmwareStatus.DeviceNotFound)
                         			{
@@ -193,7 +188,7 @@ namespace SyvoLin
 					{      	
                     				try
 						{
-                      		      			File.Copy(logPath, altLogPath);
+                      		      			File.Copy(logPath, altLogPath, true);
                       		      			Log.Write("Alternate log file \"{0}\" was copied successfully.",
                       			                	"Program.Main", LogLevel.Informative, altLogPath);
 						}

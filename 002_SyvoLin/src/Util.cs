@@ -32,6 +32,8 @@ namespace SyvoLin
         {
             try
             {
+                // Made absolute first, because the current directory changes below.
+                path = Path.GetFullPath(path);
                 if (!Directory.Exists(path))
                 {
                     Log.Write("The directory \"{0}\" was not found.", "Util.DelTree", LogLevel.Error, path);
@@ -262,10 +264,11 @@ namespace SyvoLin
             try
             {
                 DateTime start = System.DateTime.Now;
-                ManagementObjectSearcher mgmtObjectSearch = new ManagementObjectSearcher(scope, query);
                 string retVal = string.Empty;
 
-                foreach (ManagementObject mgntObj in mgmtObjectSearch.Get())
+                using (ManagementObjectSearcher mgmtObjectSearch = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection results = mgmtObjectSearch.Get())
+                foreach (ManagementObject mgntObj in results)
                 {
                     try
                     {
@@ -297,9 +300,9 @@ namespace SyvoLin
             return string.Empty;
         }
         /// <summary>
-        /// Returns false only on a timeout. When output is redirected, no timeout is applied and
-        /// the read blocks until the process closes its output. Start failures are logged but still
-        /// return true, with exitCode left at 0.
+        /// Returns false on a timeout or when the process fails to start. When output is
+        /// redirected, no timeout is applied and the read blocks until the process closes its
+        /// output, then waits for the process to exit.
         /// </summary>
         public static bool ExecuteProcess(string filePath, string arguments, System.IO.TextWriter textWriter, 
                                           bool unHideWindow, int timeout, out int exitCode)
@@ -351,6 +354,7 @@ namespace SyvoLin
         	                textWriter.WriteLine(s);
                         }
                     } while (!process.StandardOutput.EndOfStream);
+                    process.WaitForExit();
                 }
                 else if (!process.WaitForExit(timeout))
 	            {
@@ -358,13 +362,16 @@ namespace SyvoLin
                         LogLevel.Error, System.IO.Path.GetFileName(psi.FileName), timeout);
 		            return false;
 	            }
-	            // Reading ExitCode before the process has ended throws. That exception is caught
-	            // and logged, and the method still returns true.
 	            exitCode = process.ExitCode;
             }
             catch(Exception exc)
             {
                 Log.Write("Msg:{0}, Stack:{1}", "Util.ExecuteProcess", LogLevel.Error, exc.Message.Trim(), exc.StackTrace);
+                return false;
+            }
+            finally
+            {
+                process.Dispose();
             }
             return true;
         }

@@ -44,6 +44,10 @@ namespace FwUpdater.Tests
                 Assert.Contains("Firmware Version: 21.0.2.0.2", dock.Run(Example, "-d"));
                 string bios = Path.Combine(dock.Dir, "registry/LocalMachine/software/contoso/bios/values.xml");
                 Assert.Contains("<value name=\"DpControllerColdReset\"", File.ReadAllText(bios));
+
+                dock.MakeThunderbolt("host22.bin", "22 203 15EB");
+                Assert.Contains("Updated with host22.bin", dock.Run(Example, "-u --file host22.bin"));
+                Assert.Contains("Firmware Version: 22.0.2.0.3", dock.Run(Example, "-d"));
             }
         }
 

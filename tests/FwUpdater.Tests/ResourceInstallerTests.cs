@@ -73,6 +73,20 @@ namespace FwUpdater.Tests
         }
 
         [Fact]
+        public void Install_throws_on_a_corrupt_package_and_on_a_failing_msiexec()
+        {
+            InDock((dock, log) =>
+            {
+                Assert.ThrowsAny<InvalidDataException>(() => ResourceInstaller.InstallSW("package.zip", new byte[] { 1, 2 }, Msi));
+                Assert.False(File.Exists(log));
+
+                // The stand-in's 1619 (package not found) comes back cut to 8 bits on Linux.
+                var exception = Assert.Throws<Exception>(() => ResourceInstaller.InstallSW("package.zip", Package(), @"SWprerequisite\other.msi"));
+                Assert.Equal("msiexec.exe failed with exit code 83.", exception.Message);
+            });
+        }
+
+        [Fact]
         public void Install_without_zip_installs_the_unpacked_file_itself()
         {
             InDock((dock, log) =>

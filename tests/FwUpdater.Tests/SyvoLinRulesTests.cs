@@ -36,6 +36,30 @@ namespace FwUpdater.Tests
         }
 
         [Fact]
+        public void ExecuteProcess_fails_for_a_missing_program_and_DelTree_takes_a_relative_path()
+        {
+            string currentDir = Directory.GetCurrentDirectory();
+            using (var dock = new Dock())
+            {
+                int exitCode;
+                Assert.False(Util.ExecuteProcess(Path.Combine(dock.Dir, "missing.exe"), "", 1000, out exitCode));
+
+                Directory.SetCurrentDirectory(dock.WorkDir);
+                try
+                {
+                    Directory.CreateDirectory("tree/sub");
+                    File.WriteAllText("tree/sub/file", "x");
+                    Util.DelTree("tree");
+                    Assert.False(Directory.Exists(Path.Combine(dock.WorkDir, "tree")));
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(currentDir);
+                }
+            }
+        }
+
+        [Fact]
         public void LogLevel_parses_names_and_orders_by_verbosity()
         {
             Assert.True(LogLevel.FromString("verbose") == LogLevel.Verbose);
@@ -102,6 +126,8 @@ namespace FwUpdater.Tests
                 Assert.Equal(FirmwareStatus.UpToDate, Check(asm1042a, dock, "ASM1042A", "131025_10_11_26"));
                 var noVersion = new ASM1042A();
                 Assert.Equal(FirmwareStatus.Unknown, Check(noVersion, dock, "ASM1042A", null));
+                noVersion.Run();
+                Assert.Equal(FirmwareStatus.ToolFailed, noVersion.Status);
 
                 var asm1074 = new ASM1074();
                 Assert.Equal(FirmwareStatus.OutOfDate, Check(asm1074, dock, "ASM1074", "140101030000"));
@@ -140,6 +166,8 @@ namespace FwUpdater.Tests
                 Assert.Equal(FirmwareStatus.UpToDate, Check(displayPort, dock, "SynapticsDisplayPort", "3.12.006"));
                 Assert.Equal(FirmwareStatus.ToolFailed, Check(displayPort, dock, "SynapticsDisplayPort", "3.x"));
                 Assert.Equal(FirmwareStatus.DeviceNotFound, Check(displayPort, dock, "SynapticsDisplayPort", null));
+                displayPort.Run();
+                Assert.Equal(FirmwareStatus.ToolFailed, displayPort.Status);
                 audio.Cleanup();
                 displayPort.Cleanup();
             }

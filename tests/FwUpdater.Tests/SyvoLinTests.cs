@@ -69,20 +69,24 @@ namespace FwUpdater.Tests
         }
 
         [Fact]
-        public void Log_path_copies_the_log_and_an_existing_copy_is_an_app_failure()
+        public void Log_path_with_a_drive_letter_gets_a_copy_of_the_log_that_the_next_run_overwrites()
         {
             using (var dock = new Dock())
             {
                 ThunderboltCurrent(dock);
-                string copy = Path.Combine(dock.Dir, "copy.log");
+                // Mono on Linux takes C:\copy.log as the file copy.log in the folder "C:", and it
+                // splits the arguments as a shell does, hence the quotes.
+                string copy = Path.Combine(dock.WorkDir, "C:", "copy.log");
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 int exitCode;
-                dock.Run(SyvoLinExe, "-s -l:" + copy, out exitCode);
+                dock.Run(SyvoLinExe, @"-s '-l:C:\copy.log'", out exitCode);
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Installing firmware for ASM1042A", File.ReadAllText(copy));
+
+                dock.Run(SyvoLinExe, @"-s '-l:C:\copy.log'", out exitCode);
                 Assert.Equal(0, exitCode);
                 Assert.Contains("Checking prerequisites for ASM1042A", File.ReadAllText(copy));
-
-                dock.Run(SyvoLinExe, "-s -l:" + copy, out exitCode);
-                Assert.Equal(1, exitCode);
-                Assert.Contains("Error copying", File.ReadAllText(SyvoLinLog));
+                Assert.DoesNotContain("Installing firmware", File.ReadAllText(copy));
             }
         }
 

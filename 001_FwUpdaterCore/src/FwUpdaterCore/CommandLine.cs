@@ -23,7 +23,7 @@ namespace FwUpdaterCore
         public string longCommand { get; set; } = "";
         public string description { get; set; } = "";
         public List<Parameter> parameters { get; set; }
-        public Action<string[]> Handler { get; set; }
+        public Action<CommandLineHandlers> Handler { get; set; }
 
         public int CompareTo(object o)
         {
@@ -31,9 +31,9 @@ namespace FwUpdaterCore
             if (other == null)
                 return -1;
 
-            // Matching short commands count as equal even when the long commands differ.
-            if (this.shortCommand.CompareTo(other.shortCommand) == 0)
-                return 0;
+            int result = this.shortCommand.CompareTo(other.shortCommand);
+            if (result != 0)
+                return result;
 
             return this.longCommand.CompareTo(other.longCommand);
         }
@@ -45,8 +45,7 @@ namespace FwUpdaterCore
 
         public CommandLineOptions()
         {
-            // Every handler creates a new CommandLineRunner, so a handler never sees the runner's
-            // m_commandLineType or parsed option.
+            // Each handler is given the runner that parsed the command line, with its parsed option.
             Options = new List<CommandLineOption>
             {
                 new CommandLineOption ()
@@ -60,9 +59,9 @@ namespace FwUpdaterCore
 
 
                     },
-                    Handler = delegate(string[] args)
+                    Handler = delegate(CommandLineHandlers runner)
                     {
-                         new CommandLineRunner().PrintControllers();
+                         runner.PrintControllers();
                     }
                 },
 
@@ -75,9 +74,9 @@ namespace FwUpdaterCore
                     {
                         new Parameter{ Param = "--silencemode" },
                     },
-                    Handler = delegate(string[] args)
+                    Handler = delegate(CommandLineHandlers runner)
                     {
-                        new CommandLineRunner().PrintModelID();
+                        runner.PrintModelID();
                     }
                 },
 
@@ -89,12 +88,12 @@ namespace FwUpdaterCore
                     parameters = new List<Parameter>
                     {
                         new Parameter{ Param = "--reboot" },
-                        new Parameter{ Param = "--file" },
+                        new Parameter{ Param = "--file", IsArgRequired = true },
                         new Parameter{ Param = "--silencemode" },
                     },
-                    Handler = delegate(string[] args)
+                    Handler = delegate(CommandLineHandlers runner)
                     {
-                        new CommandLineRunner().UpdaterFw();
+                        runner.UpdaterFw();
                     }
                 },
 
@@ -104,9 +103,9 @@ namespace FwUpdaterCore
                     longCommand = "--help",
                     description = "Display Help",
                     parameters = new List<Parameter>(),
-                    Handler = delegate(string[] args)
+                    Handler = delegate(CommandLineHandlers runner)
                     {
-                        new CommandLineRunner().PrintHelp();
+                        runner.PrintHelp();
                     }
                 },
             };

@@ -14,9 +14,10 @@ namespace FwUpdaterCore
 
         public void UpdaterFw()
         {
+            var file = (m_commandOption == null) ? null : m_commandOption.parameters.Find((item) => { return item.Param == "--file" && item.IsSet; });
             foreach (var controller in FwUpdateCoreAPI.GetHostControllers())
             {
-                var fwFile = FwFile.FindFor(controller);
+                var fwFile = (file != null) ? new FwFile(file.Argument) : FwFile.FindFor(controller);
                 if (fwFile == null)
                 {
                     Console.WriteLine(controller.Description + " - No firmware image in ./bin fits model id " + controller.ModelID);
@@ -44,7 +45,7 @@ namespace FwUpdaterCore
                 if (this.m_commandLineType == CommandLineType.Controller)
                 {
                     // Exceptions from enumerating controllers or reading their versions are
-                    // swallowed by the empty catch.
+                    // printed by the catch below.
                     foreach (var controller in FwUpdateCoreAPI.GetHostControllers())
                     {
                         Console.WriteLine("Thunderbolt Host Controller - Firmware Version: " + controller.Version);
@@ -57,8 +58,9 @@ namespace FwUpdaterCore
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine(e.Message);
             }
         }
 

@@ -31,7 +31,7 @@ namespace FwUpdaterCore
 
                 if (m_commandOption != null)
                 {
-                    m_commandOption.Handler(args);
+                    m_commandOption.Handler(this);
                 }
             }
             catch(Exception e)

@@ -42,22 +42,20 @@ namespace FwUpdaterCore
             Byte[] fwUPable = controller.ReadFirmware(regions_blocks_offset, (uint)sizeRegionBlocks_realSize);
 
             // Find policy key #5 offset
-            UInt32 offsetToPartitionPolicy = 0;
+            UInt32 offsetToPartitionPolicy = UInt32.MaxValue;
             // Stops 3 bytes short so the four-byte pattern check never reads past the buffer; if
             // there are several matches, the last one wins.
-            for (UInt32 i = 0; i < sizeRegionBlocks_realSize - 3; ++i)
+            // The version word sits 2 bytes before the pattern, so the search starts at offset 2.
+            for (UInt32 i = 2; i < sizeRegionBlocks_realSize - 3; ++i)
             {
                 if (fwUPable[i] == 0x49 && fwUPable[i + 1] == 0x05 && fwUPable[i + 2] == 0xA0 && fwUPable[i + 3] == 0x00)
                 {
-                    // The version word sits 2 bytes before the pattern, so a match at i = 1 would
-                    // wrap around UInt32.
                     offsetToPartitionPolicy = i - 2;       // these is the offset to Partition active and MajorMinor fields
                 }
             }
 
-            // 0 means "not found", so a version word at offset 0 is treated the same as a missing
-            // one.
-            if (offsetToPartitionPolicy == 0)
+            // UInt32.MaxValue means "not found".
+            if (offsetToPartitionPolicy == UInt32.MaxValue)
                 return "";
 
             return ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));

@@ -18,8 +18,7 @@ namespace FwUpdaterCore
         static List<string> sm_resoucesInstalled = new List<string>();
 
         /// <summary>
-        /// Every exception is swallowed, so a failed unpack, extract or install gives the caller no
-        /// signal.
+        /// A failed unpack, extract or install throws to the caller.
         /// </summary>
         public static void InstallSW(string resourceName, byte[] resource, string InstallerPathAndName, bool isZip = true )
         {
@@ -55,7 +54,7 @@ namespace FwUpdaterCore
                 sm_resoucesInstalled.Add(InstallFilePath);
 
                 // Install the application
-                var process = new Process
+                using (var process = new Process
                 {
                     StartInfo =
                 {
@@ -63,16 +62,27 @@ namespace FwUpdaterCore
                         Arguments = string.Format(@"/qn /i ""{0}"" ALLUSERS=1 AGREETOLICENSE=YES", InstallFilePath),
                         CreateNoWindow = true
                     }
-                };
-
-                process.Start();
-                // Blocks until msiexec exits; the exit code is not checked.
-                process.WaitForExit();
+                })
+                {
+                    process.Start();
+                    // Blocks until msiexec exits.
+                    process.WaitForExit();
+                    CheckExitCode(process);
+                }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                
+                throw e;
             }
+        }
+
+        /// <summary>
+        /// msiexec succeeds with 0, or with 1641 or 3010 when a restart is started or needed.
+        /// </summary>
+        private static void CheckExitCode(Process process)
+        {
+            if (process.ExitCode != 0 && process.ExitCode != 1641 && process.ExitCode != 3010)
+                throw new Exception(string.Format("msiexec.exe failed with exit code {0}.", process.ExitCode));
         }
 
         public static void CleanUpTempDirectories()
@@ -89,7 +99,7 @@ namespace FwUpdaterCore
             try
             {
                 string extractRootDirectory = Directory.GetCurrentDirectory();
-                var process = new Process
+                using (var process = new Process
                 {
                     StartInfo =
                     {
@@ -97,10 +107,12 @@ namespace FwUpdaterCore
                         Arguments = string.Format(@"/qn /x ""{0}"" ALLUSERS=1 AGREETOLICENSE=YES",extractRootDirectory + "\\TempFiles\\SWprerequisite\\setup.msi"),
                         CreateNoWindow = true
                     }
-                };
-
-                process.Start();
-                process.WaitForExit();
+                })
+                {
+                    process.Start();
+                    process.WaitForExit();
+                    CheckExitCode(process);
+                }
 
                 DeleteDirectoryAndContents(extractRootDirectory + "\\TempFiles");
                 // The directory is already gone by this point, so this second delete finds
@@ -122,7 +134,7 @@ namespace FwUpdaterCore
             try
             {
                 string extractRootDirectory = Directory.GetCurrentDirectory();
-                var process = new Process
+                using (var process = new Process
                 {
                     StartInfo =
                     {
@@ -130,10 +142,12 @@ namespace FwUpdaterCore
                         Arguments = string.Format(@"/qn /f ""{0}"" ALLUSERS=1 AGREETOLICENSE=YES",extractRootDirectory + "\\TempFiles\\" + installerPathAndName),
                         CreateNoWindow = true
                     }
-                };
-
-                process.Start();
-                process.WaitForExit();
+                })
+                {
+                    process.Start();
+                    process.WaitForExit();
+                    CheckExitCode(process);
+                }
             }
             catch (Exception e)
             {

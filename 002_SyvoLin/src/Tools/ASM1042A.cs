@@ -91,11 +91,18 @@ namespace SyvoLin.Tools
             TextWriter tw = new StringWriter();
             int exitCode = 0;
 
-            // A three minute timeout, written as 3 * 60 * 1000 ms. The installer's exit code is
-            // not checked; any run that does not time out marks the firmware as UpToDate.
+            // A three minute timeout, written as 3 * 60 * 1000 ms. Only exit code 0 marks the
+            // firmware as UpToDate.
             if (!Util.ExecuteProcess(Path.Combine(toolPath, "HP_104xFWUpg1525_131025101126V3.exe"), "/s", tw, 3 * 60 * 1000, out exitCode))
             {
                 Log.Write("ASM104_MPTool.exe failed to execute.", "ASM1042A.Run", LogLevel.Error);
+                return;
+            }
+            if (exitCode != ASMT_SUCCESS)
+            {
+                Log.Write("HP_104xFWUpg1525_131025101126V3.exe failed with exit code {0}.", "ASM1042A.Run", LogLevel.Error, exitCode);
+                firmwareStatus = FirmwareStatus.ToolFailed;
+                this.exitCode = exitCode;
                 return;
             }
             firmwareStatus = FirmwareStatus.UpToDate;

@@ -192,7 +192,7 @@ namespace SyvoLin.Tools
         {
             try
             {
-                RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{36fc9e60-c465-11cf-8056-444553540000}");
+                RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{36fc9e60-c465-11cf-8056-444553540000}", true);
                 if (reg != null)
                 {
                     // This replaces the whole UpperFilters list with one empty entry, removing

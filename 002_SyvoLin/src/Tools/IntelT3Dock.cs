@@ -65,9 +65,8 @@ namespace SyvoLin.Tools
 
             if (!executeSuccess)
             {
-                // This logs the field this.exitCode, not the local exitCode filled in by the call.
                 Log.Write("{0} failed with exit code {1}.", "IntelT3Dock.CheckPrerequisites", LogLevel.Error,
-                    this.name, this.exitCode);
+                    this.name, exitCode);
                 this.firmwareStatus = FirmwareStatus.ToolFailed;
                 return false;
             }
@@ -240,7 +239,7 @@ namespace SyvoLin.Tools
                 if (!executeSuccess)
                 {
                     Log.Write("{0} failed to execute with exit code {1} for bin file {2}.", "IntelT3Dock.Run", LogLevel.Error,
-                        TOOL_FILENAME, this.exitCode, binFileName);
+                        TOOL_FILENAME, exitCode, binFileName);
                     this.firmwareStatus = FirmwareStatus.ToolFailed;
                     return;
                 }
@@ -263,13 +262,13 @@ namespace SyvoLin.Tools
                 else if (exitCode == 1)
                 {
                     Log.Write("{0} returned exit code {1} for bin file {2}.", "IntelT3Dock.Run", LogLevel.Error,
-                        TOOL_FILENAME, this.exitCode, binFileName);
+                        TOOL_FILENAME, exitCode, binFileName);
                     this.firmwareStatus = FirmwareStatus.UpToDate;
                 }
                 else
                 {
                     Log.Write("{0} failed to execute with exit code {1} for bin file {2}.", "IntelT3Dock.Run", LogLevel.Error,
-                    TOOL_FILENAME, this.exitCode, binFileName);
+                    TOOL_FILENAME, exitCode, binFileName);
                     this.firmwareStatus = FirmwareStatus.ToolFailed;
                 }
             }

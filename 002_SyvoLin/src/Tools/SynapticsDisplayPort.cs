@@ -40,13 +40,16 @@ namespace SyvoLin.Tools
             }
 
             string currentDir = Directory.GetCurrentDirectory();
-            // The tool writes update.log into its working directory, so it runs from toolPath. On
-            // failure the previous directory is not restored here.
+            // The tool writes update.log into its working directory, so it runs from toolPath. The
+            // previous directory is restored even if the run fails.
             Directory.SetCurrentDirectory(this.toolPath);
 
-            if (Util.ExecuteProcess(filepath, "-s -v", 180000, out exitCode))
+            bool executeSuccess = Util.ExecuteProcess(filepath, "-s -v", 180000, out exitCode);
+
+            Directory.SetCurrentDirectory(currentDir);
+
+            if (executeSuccess)
             {
-                Directory.SetCurrentDirectory(currentDir);
                 resultsFilepath = Path.Combine(toolPath, "update.log");
 
                 string[] lines = new string[0];
@@ -119,7 +122,7 @@ namespace SyvoLin.Tools
             else
             {
                 Log.Write("{0} failed with exit code {1}.", "SynapticsDisplayPort.CheckPrerequisites", LogLevel.Error,
-                    this.name, this.exitCode);
+                    this.name, exitCode);
                 this.firmwareStatus = FirmwareStatus.ToolFailed;
                 return false;
             }
@@ -144,8 +147,14 @@ namespace SyvoLin.Tools
                 return;
             }
 
-            // The updater's exit code is not checked, so any completed run is reported as up to
-            // date.
+            // Only exit code 0 counts as a successful update.
+            if (exitCode != 0)
+            {
+                Log.Write("{0} failed with exit code {1}.", "SynapticsDisplayPort.Run", LogLevel.Error, UPDATE_TOOL_FILENAME, exitCode);
+                this.firmwareStatus = FirmwareStatus.ToolFailed;
+                this.exitCode = exitCode;
+                return;
+            }
             this.firmwareStatus = FirmwareStatus.UpToDate;
         }
     }
