@@ -55,7 +55,7 @@ namespace ThunderboltDeviceUpdaterCmd
         /// Flashes each device controller with the given image, or else with the image in ./bin
         /// that fits it.
         /// </summary>
-        public void UpdateFiemware()
+        public void UpdateFirmware()
         {
             bool flashed = false;
             bool failed = false;

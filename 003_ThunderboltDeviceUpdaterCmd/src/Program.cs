@@ -16,11 +16,11 @@ namespace ThunderboltDeviceUpdaterCmd
             {
                 if (HpSystem.Instance.IsDeviceFwUpdateSupported())
                 {
-                    // GetComand prints the usage text itself when it returns false, so this path
+                    // GetCommand prints the usage text itself when it returns false, so this path
                     // only returns 1.
-                    if (TFwFwUpdaterCmdRunner.Instance.GetComand(args))
+                    if (DeviceCmdlineRunner.Instance.GetCommand(args))
                     {
-                        return TFwFwUpdaterCmdRunner.Instance.RunComand();
+                        return DeviceCmdlineRunner.Instance.RunCommand();
                     }
                 }
                 else

@@ -109,14 +109,14 @@ namespace FwUpdater.Tests
         }
 
         [Fact]
-        public void GetComand_accepts_each_documented_form_and_refuses_the_rest()
+        public void GetCommand_accepts_each_documented_form_and_refuses_the_rest()
         {
             foreach (var args in new[] { new[] { "-d" }, new[] { "--ssd" }, new[] { "-u" }, new[] { "-u", "image.bin" },
                                          new[] { "--update", "--reboot" }, new[] { "-u", "-r", "image.bin" } })
-                Assert.True(new TFwFwUpdaterCmdRunner().GetComand(args), string.Join(" ", args));
+                Assert.True(new DeviceCmdlineRunner().GetCommand(args), string.Join(" ", args));
             foreach (var args in new[] { new string[0], new[] { "-x" }, new[] { "-s", "-r" }, new[] { "-u", "image.bin", "-r" },
                                          new[] { "-u", "-r", "image.bin", "more" } })
-                Assert.False(new TFwFwUpdaterCmdRunner().GetComand(args), string.Join(" ", args));
+                Assert.False(new DeviceCmdlineRunner().GetCommand(args), string.Join(" ", args));
         }
 
         [Fact]

@@ -8,13 +8,13 @@ namespace ThunderboltDeviceUpdaterCmd
     /// <summary>
     /// Command line runner for device update
     /// </summary>
-    class TFwFwUpdaterCmdRunner : DeviceCmdlineThunderboltUpdater
+    class DeviceCmdlineRunner : DeviceCmdlineThunderboltUpdater
     {
         /// <summary>
-        /// Lazy singleton. GetComand sets the mode flags below, and RunComand only reads them, so
-        /// GetComand must run first.
+        /// Lazy singleton. GetCommand sets the mode flags below, and RunCommand only reads them, so
+        /// GetCommand must run first.
         /// </summary>
-        private static TFwFwUpdaterCmdRunner sm_instance = null;
+        private static DeviceCmdlineRunner sm_instance = null;
         private bool m_isUpdate = false;
         private bool m_isSsidDisplay = false;
         private bool m_isDisplay = false;
@@ -26,17 +26,17 @@ namespace ThunderboltDeviceUpdaterCmd
         /// </summary>
         readonly int SLEEP_TIME_MS = 15000;
 
-        public TFwFwUpdaterCmdRunner()
+        public DeviceCmdlineRunner()
         {
         }
 
-        public static TFwFwUpdaterCmdRunner Instance
+        public static DeviceCmdlineRunner Instance
         {
             get
             {
                 if (sm_instance == null)
                 {
-                    sm_instance = new TFwFwUpdaterCmdRunner();
+                    sm_instance = new DeviceCmdlineRunner();
                 }
                 return sm_instance;
             }
@@ -47,7 +47,7 @@ namespace ThunderboltDeviceUpdaterCmd
         /// arguments. Update accepts "-r"/"--reboot" or a file name second, and a file name third
         /// only after "-r"/"--reboot".
         /// </summary>
-        public bool GetComand(string[] args)
+        public bool GetCommand(string[] args)
         {
             bool isSuccessful = false;
             if ((args.Length == 0) || (args.Length > 3))
@@ -56,12 +56,12 @@ namespace ThunderboltDeviceUpdaterCmd
             }
             else
             {
-                string comand = args[0];
+                string command = args[0];
 
                 // display
-                if ((comand == "-d") || (comand == "--display"))
+                if ((command == "-d") || (command == "--display"))
                 {
-                    // expeceted params 1
+                    // expected params 1
                     if (args.Length == 1)
                     {
                         m_isDisplay = true;
@@ -73,9 +73,9 @@ namespace ThunderboltDeviceUpdaterCmd
                     }
                 }
                 // display ssid
-                else if((comand == "-s") || (comand == "--ssd"))
+                else if((command == "-s") || (command == "--ssd"))
                 {
-                    // expeceted params 1
+                    // expected params 1
                     if (args.Length == 1)
                     {
                         m_isSsidDisplay = true;
@@ -87,10 +87,10 @@ namespace ThunderboltDeviceUpdaterCmd
                     }
                 }
                 //update
-                else if ( comand == "-u" || comand == "--update")
+                else if ( command == "-u" || command == "--update")
                 {
                     // The flag is set before the extra arguments are checked. A rejected line
-                    // still returns false, so RunComand is not reached.
+                    // still returns false, so RunCommand is not reached.
                     m_isUpdate = true;
                     isSuccessful = true;
 
@@ -137,11 +137,11 @@ namespace ThunderboltDeviceUpdaterCmd
             return isSuccessful;
         }
 
-        public int RunComand()
+        public int RunCommand()
         {
             int retVal = 0;
 
-            // Only one mode runs. GetComand sets at most one of these flags.
+            // Only one mode runs. GetCommand sets at most one of these flags.
             if (m_isDisplay)
             {
                 retVal = Display();
@@ -167,7 +167,7 @@ namespace ThunderboltDeviceUpdaterCmd
         }
 
         /// <summary>
-        /// Calls Load and Display over TFwFwUpdaterCmdRunner
+        /// Calls Load and Display over DeviceCmdlineRunner
         /// </summary>
         public int Display()
         {
@@ -187,7 +187,7 @@ namespace ThunderboltDeviceUpdaterCmd
         }
 
         /// <summary>
-        /// Calls Load and Display over TFwFwUpdaterCmdRunner
+        /// Calls Load and Display over DeviceCmdlineRunner
         /// </summary>
         public int DisplaySsids()
         {
@@ -215,12 +215,12 @@ namespace ThunderboltDeviceUpdaterCmd
                 SetFwFileName(m_filename);
             }
 
-            // Controllers must be loaded before UpdateFiemware. The fixed pause follows loading
+            // Controllers must be loaded before UpdateFirmware. The fixed pause follows loading
             // and adds 15 s to every update.
             LoadControllers();
-            // Sleep 15 secund
+            // Sleep 15 seconds
             Thread.Sleep(SLEEP_TIME_MS);
-            UpdateFiemware();
+            UpdateFirmware();
 
             DeviceCmdlineUtilities.LogFileAndConsoleOutput(Process.GetCurrentProcess().ProcessName + " return code " + m_errorCode);
             return m_errorCode;
