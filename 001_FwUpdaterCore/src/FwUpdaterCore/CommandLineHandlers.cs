@@ -40,8 +40,7 @@ namespace FwUpdaterCore
         {
             try
             {
-                // m_commandLineType is never assigned in the shown code, so it keeps its default
-                // value of Controller.
+                // m_commandLineType is never assigned, so it keeps its default value of Controller.
                 if (this.m_commandLineType == CommandLineType.Controller)
                 {
                     // Exceptions from enumerating controllers or reading their versions are

@@ -97,20 +97,20 @@ namespace FwUpdaterCore
             try
             {
                 UInt32 offset = 0x0;
-                Int32 sizeFarb = 3;
+                UInt32 sizeFarb = 3;
                 //Get the number of blocks that exist (status, type, data)
                 UInt32 pd_offset_farb = 0xC3;
                 UInt32 pd_entry_count_address = 0xC6;
-                Int32 pd_entry_count_length = 0x01; // region block count
-                UInt32 entries_count = SdkController.ReadFirmware(offset + pd_entry_count_address, (UInt32)pd_entry_count_length)[0];
+                UInt32 pd_entry_count_length = 0x01; // region block count
+                UInt32 entries_count = SdkController.ReadFirmware(offset + pd_entry_count_address, pd_entry_count_length)[0];
                 // 8 bytes are read per region block entry, the same layout as
                 // FwVersion.GetDpVersion.
                 Int32 sizeRegionBlocks_realSize = (Int32)entries_count * 2 * 4; /* each DWORD is 2 words long*/
 
-                Byte[] farb1 = SdkController.ReadFirmware(offset + pd_offset_farb, (UInt32)sizeFarb);
+                Byte[] farb1 = SdkController.ReadFirmware(offset + pd_offset_farb, sizeFarb);
                 UInt32 regions_blocks_offset = (UInt32)(((farb1[2]) << 16) | ((farb1[1]) << 8) | (farb1[0]));
 
-                Byte[] fwUPable = SdkController.ReadFirmware(offset + regions_blocks_offset, (UInt32)sizeRegionBlocks_realSize); 
+                Byte[] regionBlocks = SdkController.ReadFirmware(offset + regions_blocks_offset, (UInt32)sizeRegionBlocks_realSize); 
 
                 // Find policy key #5 offset
                 UInt32 offsetToPartitionPolicy = 0;
@@ -118,15 +118,15 @@ namespace FwUpdaterCore
                 // means not found.
                 for (UInt32 i = 0; i < sizeRegionBlocks_realSize - 3; ++i)
                 {
-                    if (fwUPable[i] == 0x49 && fwUPable[i + 1] == 0x05 && fwUPable[i + 2] == 0xA0 && fwUPable[i + 3] == 0x00)
+                    if (regionBlocks[i] == 0x49 && regionBlocks[i + 1] == 0x05 && regionBlocks[i + 2] == 0xA0 && regionBlocks[i + 3] == 0x00)
                     {
-                        offsetToPartitionPolicy = i - 2;       // these is the offset to Partition active and MajorMinor fields
+                        offsetToPartitionPolicy = i - 2;       // this is the offset to Partition active and MajorMinor fields
                     }
                 }
 
                 if (offsetToPartitionPolicy != 0)
                 {
-                    return FwVersion.ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));
+                    return FwVersion.ParseFWVersion((UInt16)(regionBlocks[offsetToPartitionPolicy + 1] << 8 | regionBlocks[offsetToPartitionPolicy]));
                 }
 
                 return "";

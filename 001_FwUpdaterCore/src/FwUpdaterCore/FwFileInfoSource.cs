@@ -53,7 +53,7 @@ namespace FwUpdaterCore
 
         private UInt32 GetFarb(UInt32 offset)
         {
-            var value = this.Read(offset, 3);
+            var value = this.Read(offset, FarbSize);
             // Pads the three little-endian bytes with a zero high byte, so bytes 34 12 00 become
             // 0x00001234.
             Array.Resize(ref value, 4);

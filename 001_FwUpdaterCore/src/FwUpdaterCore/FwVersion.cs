@@ -26,20 +26,20 @@ namespace FwUpdaterCore
         public static string GetDpVersion(FwUpdateAPI.SdkTbtBase controller)
         {
             UInt32 offset = 0x0;
-            int sizeFarb = 3;
-            int pd_offset_farb = 0xC3;
+            UInt32 sizeFarb = 3;
+            UInt32 pd_offset_farb = 0xC3;
             UInt32 pd_entry_count_address = 0xC6;
-            int pd_entry_count_length = 0x1;
-            UInt32 entries_count = controller.ReadFirmware(offset + pd_entry_count_address, (uint)pd_entry_count_length)[0];
+            UInt32 pd_entry_count_length = 0x1;
+            UInt32 entries_count = controller.ReadFirmware(offset + pd_entry_count_address, pd_entry_count_length)[0];
             // Each region block entry takes 8 bytes, so a count of 4 means 32 bytes are read.
             int sizeRegionBlocks_realSize = (int)entries_count * 2 * 4; /* each DWORD is 2 words long*/
 
-            Byte[] farb1 = controller.ReadFirmware(offset + (uint)pd_offset_farb, (uint)sizeFarb);
+            Byte[] farb1 = controller.ReadFirmware(offset + pd_offset_farb, sizeFarb);
 
             // A 24-bit little-endian pointer; bytes 00 10 02 give 0x021000.
             UInt32 regions_blocks_offset = (UInt32)(farb1[2] << 16 | farb1[1] << 8 | farb1[0]);
 
-            Byte[] fwUPable = controller.ReadFirmware(regions_blocks_offset, (uint)sizeRegionBlocks_realSize);
+            Byte[] regionBlocks = controller.ReadFirmware(regions_blocks_offset, (uint)sizeRegionBlocks_realSize);
 
             // Find policy key #5 offset
             UInt32 offsetToPartitionPolicy = UInt32.MaxValue;
@@ -48,9 +48,9 @@ namespace FwUpdaterCore
             // The version word sits 2 bytes before the pattern, so the search starts at offset 2.
             for (UInt32 i = 2; i < sizeRegionBlocks_realSize - 3; ++i)
             {
-                if (fwUPable[i] == 0x49 && fwUPable[i + 1] == 0x05 && fwUPable[i + 2] == 0xA0 && fwUPable[i + 3] == 0x00)
+                if (regionBlocks[i] == 0x49 && regionBlocks[i + 1] == 0x05 && regionBlocks[i + 2] == 0xA0 && regionBlocks[i + 3] == 0x00)
                 {
-                    offsetToPartitionPolicy = i - 2;       // these is the offset to Partition active and MajorMinor fields
+                    offsetToPartitionPolicy = i - 2;       // this is the offset to Partition active and MajorMinor fields
                 }
             }
 
@@ -58,7 +58,7 @@ namespace FwUpdaterCore
             if (offsetToPartitionPolicy == UInt32.MaxValue)
                 return "";
 
-            return ParseFWVersion((UInt16)(((UInt16)fwUPable[offsetToPartitionPolicy + 1] << 8) | (UInt16)fwUPable[offsetToPartitionPolicy]));
+            return ParseFWVersion((UInt16)(regionBlocks[offsetToPartitionPolicy + 1] << 8 | regionBlocks[offsetToPartitionPolicy]));
         }
 
         public static string ParseFWVersion(UInt32 value32)

@@ -13,9 +13,9 @@ namespace FwUpdaterCore
     public class ResourceInstaller
     {
         /// <summary>
-        /// Paths are only ever appended here, and the shown code never reads them back.
+        /// Paths are only ever appended here, and nothing reads them back.
         /// </summary>
-        static List<string> sm_resoucesInstalled = new List<string>();
+        static List<string> sm_resourcesInstalled = new List<string>();
 
         /// <summary>
         /// A failed unpack, extract or install throws to the caller.
@@ -51,7 +51,7 @@ namespace FwUpdaterCore
                 }
 
                 // Add the location and name of the msi file to a list that will be used to uninstall it later
-                sm_resoucesInstalled.Add(InstallFilePath);
+                sm_resourcesInstalled.Add(InstallFilePath);
 
                 // Install the application
                 using (var process = new Process
