@@ -35,7 +35,7 @@ namespace SyvoLin
         /// <summary>
         /// A parameterless instance starts at Error (2), not Unassigned.
         /// </summary>
-        int level = 2;
+        int level = LOG_LEVEL_ERROR;
 
         public LogLevel()
         {
@@ -186,7 +186,7 @@ namespace SyvoLin
             else if (logLevelString.Equals(LOG_LEVEL_STRING_UNASSIGNED, StringComparison.InvariantCultureIgnoreCase))
             {
             }
-            return -1;
+            return LOG_LEVEL_UNASSIGNED;
         }
         /// <summary>
         /// Values outside -1..5 map to "Unassigned", and ToChar maps them to a blank.

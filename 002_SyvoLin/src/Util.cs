@@ -268,19 +268,19 @@ namespace SyvoLin
 
                 using (ManagementObjectSearcher mgmtObjectSearch = new ManagementObjectSearcher(scope, query))
                 using (ManagementObjectCollection results = mgmtObjectSearch.Get())
-                foreach (ManagementObject mgntObj in results)
+                foreach (ManagementObject mgmtObj in results)
                 {
                     try
                     {
-                        foreach (var mgnM in mgntObj.Properties)
+                        foreach (var property in mgmtObj.Properties)
                         {
-                            if (mgnM.Value != null)
+                            if (property.Value != null)
                             {
-                                retVal = mgnM.Value.ToString().Trim();
+                                retVal = property.Value.ToString().Trim();
     	                       	break;
                             }
                         }
-                        mgntObj.Dispose();
+                        mgmtObj.Dispose();
                         mgmtObjectSearch.Dispose();
                     
                         Log.Write("Duration: {0}s Scope: {1} Query: {2}", "Util.QueryWMI", 
@@ -383,12 +383,12 @@ namespace SyvoLin
         public static bool ExecuteProcess(string filePath, string arguments, bool unHideWindow,
                                           int timeout, out int exitCode)
         {
-            return ExecuteProcess(filePath, arguments, (TextWriter)null, unHideWindow, timeout, out exitCode);
+            return ExecuteProcess(filePath, arguments, null, unHideWindow, timeout, out exitCode);
         }
         public static bool ExecuteProcess(string filePath, string arguments,
                                           int timeout, out int exitCode)
         {
-            return ExecuteProcess(filePath, arguments, (TextWriter)null, false, timeout, out exitCode);
+            return ExecuteProcess(filePath, arguments, null, false, timeout, out exitCode);
         }
    }
 }

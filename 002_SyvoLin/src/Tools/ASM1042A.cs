@@ -64,10 +64,10 @@ namespace SyvoLin.Tools
             }
             try
             {
-                System.Version t1 = new System.Version(existVersion);
+                System.Version installedFWVersion = new System.Version(existVersion);
                 // If no version line was found, existVersion keeps its earlier value, and an
                 // unparsable value lands in the catch and gives Unknown.
-                if (new System.Version(newVersion) > t1)
+                if (new System.Version(newVersion) > installedFWVersion)
                 {
                     firmwareStatus = FirmwareStatus.OutOfDate;
                 }

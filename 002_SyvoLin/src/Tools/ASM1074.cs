@@ -47,7 +47,7 @@ namespace SyvoLin.Tools
             }
             // A non-zero code means the tool ran but reported an error, so the version file is not
             // read.
-            if (exitCode != 0)
+            if (exitCode != ASMT_SUCCESS)
             {
                 Log.Write("{0} returned exit code {1}", "ASM1074.CheckPrerequisites", LogLevel.Error, EXE_FILENAME, exitCode);
                 this.firmwareStatus = FirmwareStatus.ToolFailed;
@@ -125,8 +125,6 @@ namespace SyvoLin.Tools
             // own working directory.
             string arguments = String.Format(" /VID 103C /U {0} /SILENT", BIN_FILENAME);
 
-            string file2Run = Path.Combine(toolPath, BIN_FILENAME);
-
             if (!Util.ExecuteProcess(filepath, arguments, null, false, 360000, out exitCode))
             {
                 Log.Write("{0} failed to execute. Exit code: {1}", "ASM1074.Run", LogLevel.Error, EXE_FILENAME, exitCode);
@@ -136,7 +134,7 @@ namespace SyvoLin.Tools
             }
             // Only exit code 0 counts as a successful flash, and every other value is kept as the
             // exit code.
-            if ( exitCode == 0) {
+            if ( exitCode == ASMT_SUCCESS) {
                 Log.Write("{0} succeeded!", "ASM1074.Run", LogLevel.Error, EXE_FILENAME);
                 this.firmwareStatus = FirmwareStatus.UpToDate;
             }
@@ -199,7 +197,6 @@ namespace SyvoLin.Tools
                     // every filter on the class, not only this one.
                     string[] filter = new string[] { string.Empty };
                     reg.SetValue("UpperFilters", filter);
-                    string filterFilePath = Path.Combine(Environment.SystemDirectory, "drivers");
                 }
             }
             catch (Exception ex)

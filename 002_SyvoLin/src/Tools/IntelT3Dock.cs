@@ -116,8 +116,8 @@ namespace SyvoLin.Tools
                         
                         if (existingVersion < supportedVersionTrump)
                         {
-                            // Compare with count 3 appears to look at the first three parts only,
-                            // so any 18.0.3.x.x matches.
+                            // Compare with count 3 looks at the first three parts only, so any
+                            // 18.0.3.x.x matches.
                             if (ExtendedVersion.Compare(existingVersion, new ExtendedVersion(18, 0, 3, 0, 0), 3) == 0)
                             {
                                 // This is a Trump dock, so display the Trump firmware info.
@@ -225,12 +225,11 @@ namespace SyvoLin.Tools
                 string currentDir = Directory.GetCurrentDirectory();
                 Directory.SetCurrentDirectory(this.toolPath);
 
-                string arguments = string.Empty;
                 string binFileName = string.Empty;
 
                 // The bundled bin files are not named here. The updater finds them in the bin
                 // folder made by ExtractFiles.
-                arguments = "-u";
+                string arguments = "-u";
                 // Flashing may take up to ten minutes, which is longer than detection allows.
                 bool executeSuccess = Util.ExecuteProcess(filepath, arguments, true, 600000, out exitCode);
                 

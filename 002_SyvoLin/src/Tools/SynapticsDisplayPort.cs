@@ -50,9 +50,6 @@ namespace SyvoLin.Tools
 
             if (executeSuccess)
             {
-                resultsFilepath = Path.Combine(toolPath, "update.log");
-
-                string[] lines = new string[0];
                 if (!File.Exists(resultsFilepath))
                 {
                     // If update.log is not in toolPath, the parent folder is checked as a second
@@ -69,7 +66,7 @@ namespace SyvoLin.Tools
                     return false;
                 }
 
-                lines = File.ReadAllLines(resultsFilepath);
+                string[] lines = File.ReadAllLines(resultsFilepath);
                 try
                 {
                     // The log is deleted after reading so the next check cannot read stale data.
